@@ -25,8 +25,8 @@ namespace ValleLix {
 
         public double SendSMS(string UserName, string Password, string Recipient, string Text, string Sender, string scheduled, string validity) {
             SMSServiceService locSMSService = new SMSServiceService();
-            SubmitStatusEx locSubSingle = new SubmitStatusEx();
-            SubmitStatus[] locRetrieve = new SubmitStatus[5];
+            SubmitStatusEx locSubSingle;
+            SubmitStatus[] locRetrieve;
             int locTotalWait = GetTotalWait();
 
             locSubSingle = locSMSService.sendSingle2(UserName, Password, Recipient, Text, "ASCII", "", Sender, scheduled, validity);
